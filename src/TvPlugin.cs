@@ -61,9 +61,9 @@ public class TvPlugin : CFPlugin
 		}
 	}
 	
-	public void channelUp() {
+	public void channelUp(int tried = 1) {
 		if (capture != null)
-			if (capture.Tuner != null)
+			if ((capture.Tuner != null) && (channels.Count > 0))
 				{
 					// Wraps to the first entry after the last, so stepping up from the highest
 					// stored channel tunes the lowest.
@@ -76,9 +76,11 @@ public class TvPlugin : CFPlugin
 					}
 					// The tuner may not take the requested number; if the channel it reports
 					// differs, this steps on to the next entry instead of showing a number that is
-					// not tuned.
+					// not tuned, until every entry has been tried once.
 					if (int.Parse(channels[currentchannel].ToString()) != capture.Tuner.Channel) {
-						channelUp();
+						if (tried < channels.Count) {
+							channelUp(tried + 1);
+						}
 					} else {
 						mainslider.updateMainTitle(channels[currentchannel].ToString(), true);
 					}
@@ -89,9 +91,9 @@ public class TvPlugin : CFPlugin
 				}
 	}
 	
-	public void channelDown() {
+	public void channelDown(int tried = 1) {
 		if (capture != null)
-			if (capture.Tuner != null)
+			if ((capture.Tuner != null) && (channels.Count > 0))
 				{
 					// Wraps to the last entry when stepping down from index 0, mirroring
 					// channelUp.
@@ -103,9 +105,11 @@ public class TvPlugin : CFPlugin
 						currentchannel = channels.Count - 1;
 					}
 					// Same check as in channelUp: an entry the tuner does not accept is skipped by
-					// moving down again.
+					// moving down again, until every entry has been tried once.
 					if (int.Parse(channels[currentchannel].ToString()) != capture.Tuner.Channel) {
-						channelDown();
+						if (tried < channels.Count) {
+							channelDown(tried + 1);
+						}
 					} else {
 						mainslider.updateMainTitle(channels[currentchannel].ToString(), true);
 					}
@@ -174,8 +178,9 @@ public class TvPlugin : CFPlugin
 	public void updateTitle() {
 		if (capture != null) {
 			// Any source whose name contains "TUNER", in any case, shows the channel number with
-			// the tuner flag set; other sources show their own name.
-			if ((capture.VideoSource != null) && (capture.VideoSource.Name.ToUpper().IndexOf("TUNER") != - 1)) {
+			// the tuner flag set while the list holds the current channel; other sources, and a
+			// tuner with no channel to show, show their own name.
+			if ((capture.VideoSource != null) && (capture.VideoSource.Name.ToUpper().IndexOf("TUNER") != - 1) && (currentchannel < channels.Count)) {
 				mainslider.updateMainTitle(channels[currentchannel].ToString(), true);
 			} else if (capture.VideoSource != null) {
 				mainslider.updateMainTitle(capture.VideoSource.Name, false);
@@ -209,6 +214,7 @@ public class TvPlugin : CFPlugin
 	{
 		try {
 			this.Controls.Clear();
+			this.panelVideo.Dispose();
 			
 			if (this.darkenscreen != null) {
 				// A new delegate for the same instance and method compares equal, so this removes
@@ -352,6 +358,9 @@ public class TvPlugin : CFPlugin
 		try {
 			if (capture != null) {
 				capture.Dispose();
+			}
+			if (this.hideTimer != null) {
+				this.hideTimer.Dispose();
 			}
 			
 			this.Dispose();
@@ -550,6 +559,11 @@ public class TvPlugin : CFPlugin
 				for (int i = 0; i < sortedchannels.Length; i++) {
 					channels.Add(sortedchannels[i].ToString());
 				}
+				// A saved index outside the list, as after channels were removed, falls back to
+				// the first channel.
+				if ((currentchannel < 0) || (currentchannel >= channels.Count)) {
+					currentchannel = 0;
+				}
 
 				//set preview window
 				capture.FrameSize = new Size(framewidth, frameheight);
@@ -564,10 +578,12 @@ public class TvPlugin : CFPlugin
 				}
 				this.currentsource = capture.VideoSource;
 				// The saved input type is applied only when it falls inside the enum's value
-				// count, and the saved channel is tuned with it.
+				// count, and the saved channel, if the list has one, is tuned with it.
 				if ((capture.Tuner != null) && (tunesource >= 0) && (tunesource < Enum.GetValues(typeof(DirectX.Capture.TunerInputType)).Length)) {
 					capture.Tuner.InputType = (DirectX.Capture.TunerInputType)tunesource;
-					capture.Tuner.Channel = int.Parse(channels[currentchannel].ToString());
+					if (channels.Count > 0) {
+						capture.Tuner.Channel = int.Parse(channels[currentchannel].ToString());
+					}
 				}
 			}
 
@@ -578,9 +594,12 @@ public class TvPlugin : CFPlugin
 		
 		#region set the plugin display
 		try {
-			// The display number is 1-based and falls back to 1 when missing or not a number;
-			// WndProc subtracts 1 to index the screen list.
+			// The display number is 1-based and falls back to 1 when missing, not a number or
+			// not a connected screen; WndProc subtracts 1 to index the screen list.
 			pluginDisplay = int.Parse(pluginConfig.readPluginField("/APPCONFIG/DISPLAY"));
+			if ((pluginDisplay < 1) || (pluginDisplay > Screen.AllScreens.Length)) {
+				pluginDisplay = 1;
+			}
 		} catch {
 			pluginDisplay = 1;
 		}

@@ -91,11 +91,14 @@ public class TvPluginTests
 	}
 
 	[Fact]
-	public void SetupTakesANewVideoDeviceAtOnceAndCancelPutsTheOldOneBack()
+	public void SetupTakesANewVideoDeviceAtOnceAndCancelPutsTheOldOneBackAndDropsOtherEdits()
 	{
 		using (TestHost host = new TestHost("VIDEOSOURCE=2")) {
-			CFSetup.dialogAnswer = (dialog, items) => items.Single(item => item.text == "USB Camera");
+			CFSetup.dialogAnswer = (dialog, items) => items.FirstOrDefault(item => item.text == "USB Camera") ?? items.Single(item => item.value == "25");
 			Assert.Equal(DialogResult.Cancel, TestHost.Modal(host.tv.CF_pluginShowSetup,
+				() => TestHost.Press("FORWARD"),
+				() => TestHost.Press("BUTTON2"),
+				() => TestHost.Press("BACK"),
 				() => TestHost.Press("BUTTON2"),
 				() => Assert.Equal("USB Camera", host.tv.capture.VideoDevice.Name),
 				() => Assert.Equal("0", TestHost.Config("VIDEOSOURCE")),
@@ -104,6 +107,7 @@ public class TvPluginTests
 			Assert.Equal("2", TestHost.Config("VIDEOSOURCE"));
 			Assert.Equal("TV Card", host.tv.capture.VideoDevice.Name);
 			Assert.Same(host.tv.capture.VideoSources[2], host.tv.capture.VideoSource);
+			Assert.Equal("30", TestHost.Config("FRAMERATE"));
 		}
 	}
 
@@ -171,6 +175,25 @@ public class TvPluginTests
 	}
 
 	[Fact]
+	public void ASavedIndexPastTheListTunesTheFirstAndChannelButtonsStopWhenNoEntryIsTaken()
+	{
+		using (TestHost host = new TestHost("CURRENTCHANNEL=9")) {
+			Assert.Equal("3", host.Title);
+			File.WriteAllText("plugins/TV/channels.xml", "<CHANNELS><CHANNEL NUM=\"140\" /><CHANNEL NUM=\"150\" /></CHANNELS>");
+			host.tv.reloadSettings();
+			TestHost.Press("CHANNELUP");
+			TestHost.Press("CHANNELDOWN");
+			Assert.Equal("140", host.Title);
+
+			File.WriteAllText("plugins/TV/channels.xml", "<CHANNELS />");
+			host.tv.reloadSettings();
+			Assert.Equal("Video Tuner", host.Title);
+			host.tv.channelUp();
+			host.tv.channelDown();
+		}
+	}
+
+	[Fact]
 	public void SourceButtonCyclesTheSourcesAndSavesTheIndex()
 	{
 		using (TestHost host = new TestHost()) {
@@ -205,6 +228,11 @@ public class TvPluginTests
 				Application.DoEvents();
 			}
 			Assert.False(host.Slider.Visible);
+
+			TestHost.SetConfig("DISPLAY", "2");
+			host.tv.reloadSettings();
+			host.Message(0x0201);
+			Assert.True(host.Slider.Visible);
 		}
 	}
 

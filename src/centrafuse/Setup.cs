@@ -370,11 +370,26 @@ namespace centrafuse
                 }
                 // The restored values must be saved before the reload, because reloadSettings
                 // reads them from the file.
-                configxml.Save("plugins/TV/config.xml");
+                saveDeviceSettings();
                 tvForm.reloadSettings();
             }
 
             DialogResult = DialogResult.Cancel;
+        }
+
+        /// <summary>
+        /// Writes the video device and the video and audio source from configxml to config.xml and
+        /// leaves the rest of the file as it is, so other edits still wait for OK.
+        /// </summary>
+        private void saveDeviceSettings()
+        {
+            XmlDocument savedxml = new XmlDocument();
+            savedxml.Load("plugins/TV/config.xml");
+            foreach (string field in new string[] { "VIDEODEVICE", "VIDEOSOURCE", "AUDIOSOURCE" })
+            {
+                savedxml.SelectSingleNode("/APPCONFIG/" + field).InnerText = configxml.SelectSingleNode("/APPCONFIG/" + field).InnerText;
+            }
+            savedxml.Save("plugins/TV/config.xml");
         }
 
         private void section1_CFSetup_forward(object sender, System.EventArgs e)
@@ -460,9 +475,9 @@ namespace centrafuse
                             LanguageReader.getText("APPLANG/SETUP/DISPLAYS"), CF_getButtonText("BUTTON1"), out tempArg1, out tempArg2, out buttonTag,
                             things, true, true, true, false, false, false, 1) == DialogResult.OK)
                     {
-                        // tempArg1 holds the selected value, here the display number, and it is
-                        // used for both the button and the config.
-                        CF_updateButtonText("BUTTON1", tempArg1);
+                        // tempArg2 is the shown text, as readConfig writes it, and tempArg1 the
+                        // display number that is stored.
+                        CF_updateButtonText("BUTTON1", tempArg2);
                         configxml.SelectSingleNode("/APPCONFIG/DISPLAY").InnerText = HttpUtility.HtmlEncode(tempArg1);
                     }
                 }
@@ -522,7 +537,7 @@ namespace centrafuse
                         // Save and reload at once so tvForm.capture is rebuilt for the new device.
                         // The source lists on button 4 of page 1 and button 1 of page 2 are read
                         // from it.
-                        configxml.Save("plugins/TV/config.xml");
+                        saveDeviceSettings();
                         tvForm.reloadSettings();
                         // Refresh the page so the source button shows a name from the new device's
                         // list.
@@ -680,6 +695,7 @@ namespace centrafuse
                 // Modal: channel editing finishes before this screen takes input again.
                 form.ShowDialog();
                 form.Close();
+                form.Dispose();
             }
         }
 
