@@ -3,7 +3,6 @@ using System.Xml;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
-using System.Resources;
 using Microsoft.Win32;
 using System.Threading;
 using System.Web;
@@ -256,7 +255,6 @@ public class TvPlugin : CFPlugin
 	{
 		try {
 			#region initialization of objects
-			ResourceManager manager = new ResourceManager(typeof(TvPlugin));
 			SuspendLayout();
 			
 			#region setting up video panel
@@ -517,14 +515,12 @@ public class TvPlugin : CFPlugin
 			// A negative audio index still passes this check and leads to a capture with no audio
 			// device below.
 			if ((videodevice >= 0) && (videodevice < this.filters.VideoInputDevices.Count) && (audiodevice < this.filters.AudioInputDevices.Count)) {
-				DirectX.Capture.Filter f;
-				int video = -1;
+				int compressor = -1;
 				// Uses the first compressor with this name, compared without case; with none found
 				// the capture keeps its default.
 				for (int i = 0; i < this.filters.VideoCompressors.Count; i++) {
-					f = (DirectX.Capture.Filter)this.filters.VideoCompressors[i];
-					if (f.Name.ToUpper() == "MICROSOFT VIDEO 1") {
-						video = i;
+					if (this.filters.VideoCompressors[i].Name.ToUpper() == "MICROSOFT VIDEO 1") {
+						compressor = i;
 						break;
 					}
 				}
@@ -534,16 +530,14 @@ public class TvPlugin : CFPlugin
 				} else {
 					capture = new DirectX.Capture.Capture(this.filters.VideoInputDevices[videodevice], null);
 				}
-				if (video >= 0) {
-					capture.VideoCompressor = (DirectX.Capture.Filter)this.filters.VideoCompressors[video];
+				if (compressor >= 0) {
+					capture.VideoCompressor = this.filters.VideoCompressors[compressor];
 				}
 
 				//collect information on all devices and all source
 				videoSources.Clear();
-				DirectX.Capture.Source s;
 				for (int i = 0; i < capture.VideoSources.Count; i++) {
-					s = (DirectX.Capture.Source)capture.VideoSources[i];
-					videoSources.Add(s.Name);
+					videoSources.Add(capture.VideoSources[i].Name);
 				}
 				channels.Clear();
 				//load channel file
@@ -551,7 +545,7 @@ public class TvPlugin : CFPlugin
 				XmlNodeList nodes = channelXML.SelectNodes("CHANNELS/CHANNEL");
 				// Channel numbers are sorted as integers before being stored as strings, so 12, 3,
 				// 7 becomes 3, 7, 12 rather than text order.
-				int[] sortedchannels = new int[channelXML.SelectNodes("CHANNELS/CHANNEL").Count];
+				int[] sortedchannels = new int[nodes.Count];
 				for (int i = 0; i < sortedchannels.Length; i++) {
 					sortedchannels[i] = int.Parse(nodes[i].SelectSingleNode("@NUM").Value);
 				}
@@ -571,10 +565,10 @@ public class TvPlugin : CFPlugin
 				// Saved source indexes outside the device's range are ignored and the device
 				// default is kept.
 				if ((videosource >= 0) && (videosource < capture.VideoSources.Count)) {
-					capture.VideoSource = (DirectX.Capture.Source)capture.VideoSources[videosource];
+					capture.VideoSource = capture.VideoSources[videosource];
 				}
 				if ((audiosource >= 0) && (audiosource < capture.AudioSources.Count)) {
-					capture.AudioSource = (DirectX.Capture.Source)capture.AudioSources[audiosource];
+					capture.AudioSource = capture.AudioSources[audiosource];
 				}
 				this.currentsource = capture.VideoSource;
 				// The saved input type is applied only when it falls inside the enum's value
