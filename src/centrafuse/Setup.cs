@@ -232,14 +232,14 @@ namespace centrafuse
                         text = pluginLang.readPluginField("/APPLANG/SETUP/NONE");
                         // Same position lookup as on page 1. The audio source list comes from the
                         // open capture device.
-                        int ndx=int.Parse(HttpUtility.HtmlDecode(configxml.SelectSingleNode("/APPCONFIG/AUDIOSOURCE").InnerText));
+                        index = int.Parse(HttpUtility.HtmlDecode(configxml.SelectSingleNode("/APPCONFIG/AUDIOSOURCE").InnerText));
                         if (tvForm.capture != null)
                         {
                             for (i = 0; i < tvForm.capture.AudioSources.Count; i++)
                             {
                                 Source deviceInfo = tvForm.capture.AudioSources[i];
 
-                                if (ndx == i)
+                                if (index == i)
                                 {
                                     text = deviceInfo.Name;
                                     break;
@@ -324,13 +324,13 @@ namespace centrafuse
         private void section1_CFSetup_ok(object sender, System.EventArgs e)
         {
             object buttonTag;
-            string tempArg1;
-            string tempArg2;
+            string resultvalue;
+            string resulttext;
 
             try
             {
                 if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALTEXTBOX, pluginLang.readPluginField("/APPLANG/SETUP/OVERWRITETEXT"), null, null,
-                    out tempArg1, out tempArg2, out buttonTag, null) == DialogResult.OK)
+                    out resultvalue, out resulttext, out buttonTag, null) == DialogResult.OK)
                 {
                     configxml.Save("plugins/TV/config.xml");
                     // The language file name comes from APPLANG in the edited config.
@@ -415,8 +415,8 @@ namespace centrafuse
         private void section1_CFSetup_button1(object sender, System.EventArgs e)
         {
             object buttonTag;
-            string tempArg1;
-            string tempArg2;
+            string resultvalue;
+            string resulttext;
 
             try
             {
@@ -425,12 +425,12 @@ namespace centrafuse
                     //This is the keyboard dialog that prompts the user to type something below
                     //GENERAL CODE: Used to display a virtual keyboard for user setup
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALKEYBOARD, pluginLang.readPluginField("/APPLANG/SETUP/BUTTON1TEXT"),
-                        CF_getButtonText("BUTTON1"), null, out tempArg1, out tempArg2, out buttonTag, null) == DialogResult.OK)
+                        CF_getButtonText("BUTTON1"), null, out resultvalue, out resulttext, out buttonTag, null) == DialogResult.OK)
                     {
-                        CF_updateButtonText("BUTTON1", tempArg1);
+                        CF_updateButtonText("BUTTON1", resultvalue);
                         // The display name lives in the language file, not the config. It is
                         // written back only by OK.
-                        languagexml.SelectSingleNode("/APPLANG/TV/DISPLAYNAME").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                        languagexml.SelectSingleNode("/APPLANG/TV/DISPLAYNAME").InnerText = HttpUtility.HtmlEncode(resultvalue);
                     }
                 }
                 else if (currentpage == 2)
@@ -451,13 +451,12 @@ namespace centrafuse
                         //This is the listbox dialog that prompts the user to select from something in the list below
                         //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                         if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, pluginLang.readPluginField("/APPLANG/SETUP/BUTTON5TEXT"),
-                            pluginLang.readPluginField("/APPLANG/SETUP/AUDIOSOURCES"), CF_getButtonText("BUTTON1"), out tempArg1, out tempArg2, out buttonTag,
+                            pluginLang.readPluginField("/APPLANG/SETUP/AUDIOSOURCES"), CF_getButtonText("BUTTON1"), out resultvalue, out resulttext, out buttonTag,
                             things.ToArray()) == DialogResult.OK)
                         {
-                            // tempArg2 is the shown text and tempArg1 is the stored value, here
-                            // the source position.
-                            CF_updateButtonText("BUTTON1", tempArg2);
-                            configxml.SelectSingleNode("/APPCONFIG/AUDIOSOURCE").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                            // The stored value is the source position.
+                            CF_updateButtonText("BUTTON1", resulttext);
+                            configxml.SelectSingleNode("/APPCONFIG/AUDIOSOURCE").InnerText = HttpUtility.HtmlEncode(resultvalue);
                         }
                     }
                 }
@@ -472,13 +471,13 @@ namespace centrafuse
                     //This is the listbox dialog that prompts the user to select from something in the list below
                     //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, LanguageReader.getText("APPLANG/SETUP/SELECTDISPLAYTEXT"),
-                            LanguageReader.getText("APPLANG/SETUP/DISPLAYS"), CF_getButtonText("BUTTON1"), out tempArg1, out tempArg2, out buttonTag,
+                            LanguageReader.getText("APPLANG/SETUP/DISPLAYS"), CF_getButtonText("BUTTON1"), out resultvalue, out resulttext, out buttonTag,
                             things, true, true, true, false, false, false, 1) == DialogResult.OK)
                     {
-                        // tempArg2 is the shown text, as readConfig writes it, and tempArg1 the
-                        // display number that is stored.
-                        CF_updateButtonText("BUTTON1", tempArg2);
-                        configxml.SelectSingleNode("/APPCONFIG/DISPLAY").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                        // The shown text is the one readConfig writes, and the stored value the
+                        // display number.
+                        CF_updateButtonText("BUTTON1", resulttext);
+                        configxml.SelectSingleNode("/APPCONFIG/DISPLAY").InnerText = HttpUtility.HtmlEncode(resultvalue);
                     }
                 }
             }
@@ -491,8 +490,8 @@ namespace centrafuse
         private void section1_CFSetup_button2(object sender, System.EventArgs e)
         {
             object buttonTag;
-            string tempArg1;
-            string tempArg2;
+            string resultvalue;
+            string resulttext;
 
             try
             {
@@ -511,7 +510,7 @@ namespace centrafuse
                     //This is the listbox dialog that prompts the user to select from something in the list below
                     //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, pluginLang.readPluginField("/APPLANG/SETUP/BUTTON2TEXT"),
-                        pluginLang.readPluginField("/APPLANG/SETUP/VIDEODEVICES"), CF_getButtonText("BUTTON2"), out tempArg1, out tempArg2, out buttonTag,
+                        pluginLang.readPluginField("/APPLANG/SETUP/VIDEODEVICES"), CF_getButtonText("BUTTON2"), out resultvalue, out resulttext, out buttonTag,
                         things.ToArray()) == DialogResult.OK)
                     {
                         // Take the snapshot only on the first device change in this session. Later
@@ -525,11 +524,11 @@ namespace centrafuse
                         }
                         devicechange = true;
 
-                        CF_updateButtonText("BUTTON2", tempArg2);
+                        CF_updateButtonText("BUTTON2", resulttext);
                         // The chosen value is the device's position in the list, or "-1" for none,
                         // not its name. Config values are HTML-encoded when stored and decoded
                         // when read back.
-                        configxml.SelectSingleNode("/APPCONFIG/VIDEODEVICE").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                        configxml.SelectSingleNode("/APPCONFIG/VIDEODEVICE").InnerText = HttpUtility.HtmlEncode(resultvalue);
                         // Video and audio source indices refer to the previous device's source
                         // lists, so both are reset to the first source of the new device.
                         configxml.SelectSingleNode("/APPCONFIG/VIDEOSOURCE").InnerText = "0";
@@ -557,11 +556,11 @@ namespace centrafuse
                     //This is the listbox dialog that prompts the user to select from something in the list below
                     //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, pluginLang.readPluginField("/APPLANG/SETUP/BUTTON6TEXT"),
-                        pluginLang.readPluginField("/APPLANG/SETUP/FRAMERATES"), CF_getButtonText("BUTTON2"), out tempArg1, out tempArg2, out buttonTag,
+                        pluginLang.readPluginField("/APPLANG/SETUP/FRAMERATES"), CF_getButtonText("BUTTON2"), out resultvalue, out resulttext, out buttonTag,
                         things) == DialogResult.OK)
                     {
-                        CF_updateButtonText("BUTTON2", tempArg2);
-                        configxml.SelectSingleNode("/APPCONFIG/FRAMERATE").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                        CF_updateButtonText("BUTTON2", resulttext);
+                        configxml.SelectSingleNode("/APPCONFIG/FRAMERATE").InnerText = HttpUtility.HtmlEncode(resultvalue);
                     }
                 }
                 else if (currentpage == 3)
@@ -578,15 +577,15 @@ namespace centrafuse
                     //This is the listbox dialog that prompts the user to select from something in the list below
                     //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, LanguageReader.getText("APPLANG/SETUP/RESOLUTION"),
-                        LanguageReader.getText("APPLANG/SETUP/RESOLUTIONS"), CF_getButtonText("BUTTON2"),out tempArg1, out tempArg2,
+                        LanguageReader.getText("APPLANG/SETUP/RESOLUTIONS"), CF_getButtonText("BUTTON2"),out resultvalue, out resulttext,
                         out buttonTag, things, true, false, false, false, false, false, 1) == DialogResult.OK)
                     {
                         // The text is always one of the listed "WxH" values. For example,
                         // "800x600" splits into width "800" and height "600".
-                        String[] resa = tempArg2.Split('x');
-                        CF_updateButtonText("BUTTON2", tempArg2);
-                        configxml.SelectSingleNode("/APPCONFIG/WIDTH").InnerText = resa[0] ;
-                        configxml.SelectSingleNode("/APPCONFIG/HEIGHT").InnerText = resa[1];
+                        string[] resolution = resulttext.Split('x');
+                        CF_updateButtonText("BUTTON2", resulttext);
+                        configxml.SelectSingleNode("/APPCONFIG/WIDTH").InnerText = resolution[0];
+                        configxml.SelectSingleNode("/APPCONFIG/HEIGHT").InnerText = resolution[1];
                     }
                 }
             }
@@ -599,8 +598,8 @@ namespace centrafuse
         private void section1_CFSetup_button3(object sender, System.EventArgs e)
         {
             object buttonTag;
-            string tempArg1;
-            string tempArg2;
+            string resultvalue;
+            string resulttext;
 
             try
             {
@@ -620,10 +619,10 @@ namespace centrafuse
                     //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, pluginLang.readPluginField("/APPLANG/SETUP/BUTTON3TEXT"),
                         pluginLang.readPluginField("/APPLANG/SETUP/AUDIODEVICES"), CF_getButtonText("BUTTON3"),
-                        out tempArg1, out tempArg2, out buttonTag, things.ToArray()) == DialogResult.OK)
+                        out resultvalue, out resulttext, out buttonTag, things.ToArray()) == DialogResult.OK)
                     {
-                        CF_updateButtonText("BUTTON3", tempArg2);
-                        configxml.SelectSingleNode("/APPCONFIG/AUDIODEVICE").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                        CF_updateButtonText("BUTTON3", resulttext);
+                        configxml.SelectSingleNode("/APPCONFIG/AUDIODEVICE").InnerText = HttpUtility.HtmlEncode(resultvalue);
                     }
                 }
                 else if (currentpage == 2)
@@ -637,11 +636,11 @@ namespace centrafuse
                     //This is the listbox dialog that prompts the user to select from something in the list below
                     //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, pluginLang.readPluginField("/APPLANG/SETUP/BUTTON7TEXT"),
-                        pluginLang.readPluginField("/APPLANG/SETUP/TUNESOURCES"), CF_getButtonText("BUTTON3"), out tempArg1, out tempArg2, out buttonTag,
+                        pluginLang.readPluginField("/APPLANG/SETUP/TUNESOURCES"), CF_getButtonText("BUTTON3"), out resultvalue, out resulttext, out buttonTag,
                         things) == DialogResult.OK)
                     {
-                        CF_updateButtonText("BUTTON3", tempArg2);
-                        configxml.SelectSingleNode("/APPCONFIG/TUNESOURCE").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                        CF_updateButtonText("BUTTON3", resulttext);
+                        configxml.SelectSingleNode("/APPCONFIG/TUNESOURCE").InnerText = HttpUtility.HtmlEncode(resultvalue);
                     }
                 }
             }
@@ -654,8 +653,8 @@ namespace centrafuse
         private void section1_CFSetup_button4(object sender, System.EventArgs e)
         {
             object buttonTag;
-            string tempArg1;
-            string tempArg2;
+            string resultvalue;
+            string resulttext;
 
             // This handler has no try/catch, so an exception raised here is not logged the way the
             // other button handlers log theirs.
@@ -676,11 +675,11 @@ namespace centrafuse
                     //This is the listbox dialog that prompts the user to select from something in the list below
                     //GENERAL CODE: List form of virtual keyboard - Used to select a value from a list (e.g. choose a vehicle from a list of available vehicles)
                     if (CF_systemDisplayDialog(CF_Dialogs.UNIVERSALLIST, pluginLang.readPluginField("/APPLANG/SETUP/BUTTON4TEXT"),
-                        pluginLang.readPluginField("/APPLANG/SETUP/VIDEOSOURCES"), CF_getButtonText("BUTTON4"), out tempArg1, out tempArg2,
+                        pluginLang.readPluginField("/APPLANG/SETUP/VIDEOSOURCES"), CF_getButtonText("BUTTON4"), out resultvalue, out resulttext,
                         out buttonTag, things.ToArray()) == DialogResult.OK)
                     {
-                        CF_updateButtonText("BUTTON4", tempArg2);
-                        configxml.SelectSingleNode("/APPCONFIG/VIDEOSOURCE").InnerText = HttpUtility.HtmlEncode(tempArg1);
+                        CF_updateButtonText("BUTTON4", resulttext);
+                        configxml.SelectSingleNode("/APPCONFIG/VIDEOSOURCE").InnerText = HttpUtility.HtmlEncode(resultvalue);
                     }
                 }
             }
